@@ -176,6 +176,7 @@ namespace TVController
 				System.Windows.Forms.Application.Exit ();
 			};
 
+			menu.MenuItems.Add (mItemShow);
 			menu.MenuItems.Add (mItemExit);
 
 			this.notifyIcon.ContextMenu = menu;
@@ -591,6 +592,7 @@ namespace TVController
 			this.MaximizeBox = false;
 			this.Name = ITV_FORM;
 			this.Text = ITV_FORM;
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ITVForm_FormClosing);
 			this.ResumeLayout(false);
 		}
 

@@ -1,7 +1,7 @@
 /*
  * Runs one copy at a time: a named mutex makes a second start return at once, then the tuner is
- * initialised, the hidden controller form is created, and a message loop with no main form runs
- * until Application.Exit.
+ * initialised, the hidden controller form is created and connects to the server, and a message
+ * loop with no main form runs until Application.Exit.
  */
 using System;
 using System.Windows.Forms;
@@ -32,6 +32,7 @@ namespace TVController
 
 			PSTVController	itv			=	PSTVController.Instance;
 			itv.Hide ();
+			itv.connectToServer ();
 
 			Application.Run();
 
