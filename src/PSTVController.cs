@@ -72,6 +72,10 @@ namespace TVController
 		/// setBlocking clears it.
 		/// </summary>
 		volatile bool			isBlocking			= false;
+		/// <summary>
+		/// Counts setBlocking calls, which all run on the UI thread.
+		/// </summary>
+		volatile int			blockingCount		= 0;
 		public bool				isScreenOn			{ get; set; }
 
 		private PSTVController ()
@@ -393,17 +397,20 @@ namespace TVController
 
 		/// <summary>
 		/// Sets isBlocking and clears it from a new thread after 2 seconds; each call starts its
-		/// own thread, so calls at 0 s and 1.5 s both see the flag cleared at 2 s.
+		/// own thread, and only the thread of the latest call clears the flag, so calls at 0 s and
+		/// 1.5 s keep it set until 3.5 s.
 		/// </summary>
 		void setBlocking() {
 			isBlocking		=	true;
+			int	count		=	++blockingCount;
 
 			try {
 				//2 秒沒有做出動作當成可接收動作
 				ParameterizedThreadStart start		=	obj => {
 					Thread.Sleep(2000);
 
-					isBlocking	=	false;
+					if (count == blockingCount)
+						isBlocking	=	false;
 				};
 				Thread thread			=	new Thread(start);
 				thread.Start ();
@@ -433,9 +440,10 @@ namespace TVController
 						PridalinScreen.turnOnScreen (hWnd);
 						isScreenOn	= true;
 					}
-					// The screen toggle also toggles mute, so turning the screen off silences the
-					// sound and turning it on restores it.
-					PridalinPlayingController.Instance.setMuteUnmute ();
+					// Turning the screen off silences the sound and turning it on restores it; mute
+					// is toggled only when the sound is not already in that state.
+					if (PridalinPlayingController.Instance.IsMuted == isScreenOn)
+						PridalinPlayingController.Instance.setMuteUnmute ();
 					break;
 				case 22:	// last channel
 					// Reloads the ini and tunes to DefaultChannel; any failure is ignored.

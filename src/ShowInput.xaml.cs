@@ -72,11 +72,11 @@ namespace TVController
 			textBlock.Text	=	text;
 
 			try {
-				// Change(-1, -1) disables the earlier timer so an old hide cannot cut the new text
-				// short; the new timer fires once after displayingTime milliseconds on a pool
+				// Dispose stops and releases the earlier timer so an old hide cannot cut the new
+				// text short; the new timer fires once after displayingTime milliseconds on a pool
 				// thread.
 				if (timer != null)
-					timer.Change (-1, -1);
+					timer.Dispose ();
 				timer	= new System.Threading.Timer (obj => {
 					Instance.hideForm ();
 				}, null, displayingTime, -1);
