@@ -207,8 +207,7 @@ namespace TVController
 
 			// Product name and file version come from the version resource of the running
 			// assembly.
-			var v									=	Assembly.GetExecutingAssembly();
-			var fvi									=	FileVersionInfo.GetVersionInfo(v.Location);
+			var fvi									=	FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
 			var productName							=	fvi.ProductName;
 			var versionString						=	fvi.FileVersion;
 
