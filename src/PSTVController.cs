@@ -352,9 +352,9 @@ namespace TVController
 				// length; head[10] = 1 and head[11] = 4 give 1 * 256 + 4 = 260 bytes.
 				headArrayList.CopyTo(head);
 				Array.Copy(head, 0, number, 0, 10);
-				int headerLength		= head[10] * 256 + head[11];
-				byte[] receiveData		= new byte[headerLength];
-				dataArrayList.CopyTo(0, receiveData, 0, headerLength);
+				int bodyLength			= head[10] * 256 + head[11];
+				byte[] receiveData		= new byte[bodyLength];
+				dataArrayList.CopyTo(0, receiveData, 0, bodyLength);
 
 				string strReceive		= Encoding.UTF8.GetString(receiveData);
 				// Replies are UTF-8 text split on '|'; LOGIN and GetInfoByBedNo replies need
@@ -540,10 +540,10 @@ namespace TVController
 			// Posted through the form so callers on other threads update the WPF overlay on the UI
 			// thread; the overlay hides itself after setText's delay.
 			PSTVController.Instance.BeginInvoke(new Action (() =>  {
-				var text		=	ShowInput.Instance;
-				text.setText(value);
-				text.Topmost	=	true;
-				text.Show ();
+				var overlay		=	ShowInput.Instance;
+				overlay.setText(value);
+				overlay.Topmost	=	true;
+				overlay.Show ();
 			}));
 		}
 

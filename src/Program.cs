@@ -18,7 +18,7 @@ namespace TVController
 		static void Main()
 		{
 			bool createdNew = true;
-			var m = new Mutex(true, PSTVController.ITV_FORM, out createdNew);
+			var mutex = new Mutex(true, PSTVController.ITV_FORM, out createdNew);
 			if (!createdNew)
 			{
 				// myApp is already running...
@@ -37,7 +37,7 @@ namespace TVController
 			Application.Run();
 
 			// Keeps the mutex reachable, so it stays held, until the message loop ends.
-			GC.KeepAlive(m);
+			GC.KeepAlive(mutex);
 		}
 	}
 }
