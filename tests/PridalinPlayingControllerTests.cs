@@ -1,5 +1,5 @@
 /*
- * The controller's channel and volume jobs, through the one instance that the form uses. No window
+ * The controller's channel and volume calls, through the one instance that the form uses. No window
  * titled atv exists here, so setChannel reports false; channel up and down need a process named
  * atv, which RunningViewer starts as a copy of sleep. The tests share the instance, so they stay in
  * this one class, which xunit runs one test at a time.
